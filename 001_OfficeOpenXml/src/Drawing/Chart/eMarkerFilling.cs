@@ -1,0 +1,12 @@
+namespace OfficeOpenXml.Drawing.Chart
+{
+    /// <summary>
+    /// Fill modes for chart markers.
+    /// </summary>
+    public enum eMarkerFilling
+    {
+        automatic,
+        noFill,
+        solid
+    }
+}
