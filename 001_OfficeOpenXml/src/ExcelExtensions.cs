@@ -69,7 +69,7 @@ namespace OfficeOpenXml
         public static TValue GetCellValue<TValue>(this ExcelWorksheet sheet, int cellRow, int cellColumn, TValue defaultValue)
         {
             // Unconvertible or empty cells yield the supplied default instead of throwing.
-            return sheet.Cell(cellRow, cellColumn).Value.ConvertTo<TValue>(defaultValue);
+            return sheet.Cells[cellRow, cellColumn].Value.ConvertTo<TValue>(defaultValue);
         }
 
         public static ExcelRange GetCell(this ExcelWorksheet sheet, int cellRow, int cellColumn)

@@ -1,0 +1,7 @@
+namespace OfficeOpenXml
+{
+    public class ExcelColumn
+    {
+        public bool Hidden { get; set; }
+    }
+}

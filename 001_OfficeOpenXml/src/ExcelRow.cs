@@ -1,0 +1,7 @@
+namespace OfficeOpenXml
+{
+    public class ExcelRow
+    {
+        public bool Hidden { get; set; }
+    }
+}
