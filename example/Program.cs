@@ -1,7 +1,9 @@
 using System;
 using System.Data;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using EPPlus.DrawingRenderer.RenderItems.SvgPresets;
 using OfficeOpenXml;
 
 namespace Example
@@ -36,6 +38,15 @@ namespace Example
                     Console.WriteLine(string.Join(" | ", row.ItemArray));
                 }
             }
+
+            var canvas = new SvgCanvas(300, 200);
+            canvas.AddRenderItem(RenderPresets.Rectangle);
+            canvas.AddRenderItem(RenderPresets.Circle);
+            canvas.AddRenderItem(RenderPresets.RotatedContainer);
+            canvas.AddRenderItem(RenderPresets.TextContainer, 30);
+            var path = Path.GetFullPath("canvas.svg");
+            File.WriteAllText(path, canvas.RenderSvgString());
+            Console.WriteLine("Canvas written to " + path);
         }
     }
 }

@@ -128,8 +128,11 @@ namespace EPPlus.Tests
                 var canvas = new SvgCanvas(400, 300);
                 box = new TextContainer(canvas);
                 box.AddText("My Text");
-                if (middle)
-                    box.SetRotation(RotationAnchor.Middle);
+                box.Left = 150;
+                box.Top = 100;
+                box.SetRotation(RotationAnchor.Middle);
+                if (!middle)
+                    box.SetRotation(RotationAnchor.TopLeft);
                 box.InnerRotation = 90;
                 var rect = Render(canvas).Element(Svg + "g").Element(Svg + "g").Element(Svg + "rect");
                 return new[] { "x", "y", "width", "height" }.Select(a => (double)rect.Attribute(a)).ToArray();
@@ -138,7 +141,8 @@ namespace EPPlus.Tests
             var corner = TurnedBackground(false, out _);
             var centre = TurnedBackground(true, out var centreBox);
 
-            // About the corner the box swings to the left of it; about the middle its centre stays.
+            // In the box's own coordinates, wherever it stands: about the corner it swings to the left of
+            // it, even after the middle was chosen once; about the middle its centre stays.
             Assert.Equal(0, corner[0] + corner[2], 6);
             Assert.Equal(0, corner[1], 6);
             Assert.Equal(centreBox.GetActualWidth() / 2, centre[0] + centre[2] / 2, 6);

@@ -266,12 +266,14 @@ namespace EPPlus.DrawingRenderer.RenderItems.Textbox
                 rotPointDot.Top -= rotPointDot.Height / 2;
 
                 var grbox = marginGroupFill.GetGlobalBoundingbox();
+                // The box is in the canvas's coordinates; the background sits in the inner group's.
+                var origin = _innerGroup.GetGlobalBoundingbox();
 
                 // Reset to zero first so the global bounding box below places the background, not
                 // an offset left from an earlier call.
                 bgFillRect.Left = 0;
                 bgFillRect.Top = 0;
-                bgFillRect.Position = new Vector2(grbox.Left, grbox.Top);
+                bgFillRect.Position = new Vector2(grbox.Left - origin.Left, grbox.Top - origin.Top);
 
                 // The background only grows beyond the unrotated Width and Height, so it always
                 // covers the rotated margin box.
@@ -383,6 +385,7 @@ namespace EPPlus.DrawingRenderer.RenderItems.Textbox
                 case RotationAnchor.TopLeft: 
                     _rotationAnchor = anchor;
                     _marginGroup.RotationPoint = null;
+                    _rotationGroup.RotationPoint = null;
                     rotPointDot.Position = _marginGroup.Position;
                     break;
                 case RotationAnchor.Middle:
