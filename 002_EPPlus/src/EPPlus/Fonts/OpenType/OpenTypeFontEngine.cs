@@ -25,11 +25,7 @@ namespace EPPlus.Fonts.OpenType
         {
             FontFamily found;
             if (!_fonts.TryGet(family, out found) && !_fonts.TryGet(FallbackFamily, out found))
-            {
-                if (!_fonts.Families.Any())
-                    throw new InvalidOperationException("No font is installed to measure text with.");
                 found = _fonts.Families.First();
-            }
             var style = bold ? (italic ? FontStyle.BoldItalic : FontStyle.Bold) : (italic ? FontStyle.Italic : FontStyle.Regular);
             return found.CreateFont((float)size, style);
         }
