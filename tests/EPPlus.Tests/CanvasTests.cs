@@ -150,15 +150,17 @@ namespace EPPlus.Tests
         }
 
         [Fact]
-        public void AlignBottomWithYPosPutsTheBoxAboveTheContainersY()
+        public void AlignBottomAndTopWithYPosPutTheBoxAboveAndBelowTheContainersY()
         {
             var box = new TextContainer(new SvgCanvas(400, 300));
             box.Top = 50;
             box.AddText("My Text");
 
             box.AlignBottomWithYPos();
-
             Assert.Equal(-box.GetActualHeight(), box.ChildObjects[0].Top, 6);
+
+            box.AlignTopWithYPos();
+            Assert.Equal(0, box.ChildObjects[0].Top, 6);
         }
 
         [Fact]

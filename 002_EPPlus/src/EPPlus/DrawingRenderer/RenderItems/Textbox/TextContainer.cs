@@ -401,23 +401,23 @@ namespace EPPlus.DrawingRenderer.RenderItems.Textbox
 
         public void AlignTopWithYPos()
         {
-            // This works from the background bounds, which include rotation, and from innerGroup's
-            // own Y.
+            // This works from the background bounds, which include rotation, and shifts innerGroup
+            // by the signed gap, so the top of the background lands on this container's Y.
             var bounds = bgFillRect.GetGlobalBoundingbox();
 
             // Target Plane Position
-            var targetPlane = _innerGroup.Position.Y;
+            var targetPlane = this.Position.Y;
 
             
             if (targetPlane > bounds.Top)
             {
                 var diff = targetPlane - bounds.Top;
-                _innerGroup.Position = new Vector2(_innerGroup.Position.X, targetPlane + diff);
+                _innerGroup.Position = new Vector2(_innerGroup.Position.X, _innerGroup.Position.Y + diff);
             }
             else
             {
                 var diff = bounds.Top - targetPlane;
-                _innerGroup.Position = new Vector2(_innerGroup.Position.X, targetPlane - diff);
+                _innerGroup.Position = new Vector2(_innerGroup.Position.X, _innerGroup.Position.Y - diff);
             }
         }
 
