@@ -8,7 +8,8 @@ namespace EPPlus.Export.Pdf.Helpers
     ///
     /// Some inputs are rejected so that the caller can fall back. These are
     /// progressive, lossless, hierarchical and arithmetic-coded files, files
-    /// with a restart interval, and Adobe YCCK (APP14 transform 2).
+    /// with a restart interval, files whose first scan does not carry all four
+    /// components, and Adobe YCCK (APP14 transform 2).
     ///
     /// If an Adobe APP14 segment is present, the channels are treated as
     /// inverted.
@@ -323,7 +324,8 @@ namespace EPPlus.Export.Pdf.Helpers
                 pos = segEnd;
             }
 
-            if (imgWFull == 0 || imgH == 0 || comps.Count != 4 || scanStart < 0) return false;
+            // Only the first scan is decoded, so components coded in later scans would stay blank.
+            if (imgWFull == 0 || imgH == 0 || comps.Count != 4 || scanStart < 0 || scan.Count != comps.Count) return false;
             // YCCK would need a colour transform this decoder does not do. Returning false lets
             // the caller take another route.
             if (adobeTransform == 2) return false;
