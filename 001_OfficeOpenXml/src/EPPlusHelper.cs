@@ -183,10 +183,15 @@ namespace OfficeOpenXml
 
             /// <summary>
             /// Each column's label goes in startAtRow and its values go in the rows below. Columns
-            /// may differ in length.
+            /// may differ in length. A block with no columns writes nothing.
             /// </summary>
             public void WriteToWorksheet(ExcelWorksheet worksheet, int startAtRow, int startAtColumn)
             {
+                if (this.Columns.Count == 0)
+                {
+                    return;
+                }
+
                 var colNum = startAtColumn;
 
                 foreach (var column in this.Columns)
@@ -219,7 +224,7 @@ namespace OfficeOpenXml
                 }
 
                 // The body extends to the longest column, so shorter columns get shaded, bordered
-                // empty cells. With no columns, Max throws.
+                // empty cells.
                 var rowEnd = startAtRow + this.Columns.Max(col => col.CellValues.Count);
                 var colEnd = startAtColumn + this.Columns.Count - 1;
 

@@ -122,11 +122,16 @@ namespace OfficeOpenXml
         }
 
         /// <summary>
-        /// Reads the sheet's used area only. Every table column is left at its default type.
+        /// Reads the sheet's used area only. Every table column is left at its default type. A
+        /// sheet with no used cells gives an empty table.
         /// </summary>
         public static DataTable ToDataTable(this ExcelWorksheet source, bool hasHeader)
         {
             DataTable tbl = new DataTable();
+            if (source.Dimension == null)
+            {
+                return tbl;
+            }
             int startRow = source.Dimension.Start.Row;
             int startCol = source.Dimension.Start.Column;
             int endRow = source.Dimension.End.Row;
@@ -148,8 +153,9 @@ namespace OfficeOpenXml
                         if (tbl.Columns.Contains(columnName))
                         {
                             // The suffix counts the existing columns whose names start with this
-                            // header, ignoring case. For example, the headers "Name", "Name",
-                            // "Name" become "Name", "Name_1", "Name_2".
+                            // header, ignoring case, and grows past any name already taken. For
+                            // example, the headers "Name", "Name", "Name" become "Name", "Name_1",
+                            // "Name_2".
                             var count = 0;
                             foreach (DataColumn column in tbl.Columns)
                             {
@@ -160,6 +166,10 @@ namespace OfficeOpenXml
                             }
                             if (count > 0)
                             {
+                                while (tbl.Columns.Contains($"{columnName}_{count}"))
+                                {
+                                    count++;
+                                }
                                 columnName += $"_{count}";
                             }
                         }

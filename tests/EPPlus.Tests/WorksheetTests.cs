@@ -117,6 +117,10 @@ namespace EPPlus.Tests
             Assert.Null(ws.Cells["C6"].Style.Fill.BackgroundColor.Rgb);
             AssertBordered(ws.Cells["C5"], "FF000000");
             AssertBordered(ws.Cells["B2"], "FF000000");
+
+            var empty = NewSheet();
+            new EPPlusHelper.TabularDataBlock().WriteToWorksheet(empty, 1, 1);
+            Assert.Null(empty.Dimension);
         }
 
         [Fact]
@@ -189,6 +193,11 @@ namespace EPPlus.Tests
             Assert.Equal("Column2", plain.Columns[0].ColumnName);
             Assert.Equal(3, plain.Rows.Count);
             Assert.Equal("Name", plain.Rows[0][0]);
+
+            Assert.Empty(NewSheet().ToDataTable(true).Columns);
+            var taken = NewSheet();
+            taken.Add(taken.Cells["A1"], InsertDirection.Across, new[] { "Name", "Name_2", "Name" });
+            Assert.Equal("Name_3", taken.ToDataTable(true).Columns[2].ColumnName);
         }
 
         [Fact]

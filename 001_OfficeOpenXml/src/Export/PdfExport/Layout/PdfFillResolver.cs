@@ -51,7 +51,7 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
                         break;
                 }
                 // A dxf gradient is applied after any pattern or solid fill and is not exclusive
-                // with it. It reads Colors[0] to Colors[2], so it expects at least three stops.
+                // with it. With only two stops the second colour also ends the gradient.
                 if (dxF.Gradient != null)
                 {
                     var guideType = dxF.Gradient.GradientType ?? eDxfGradientFillType.Linear;
@@ -61,7 +61,7 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
                             {
                                 var color1 = PdfColor.SetColorFromHex(dxF.Gradient.Colors[0].Color.LookupColor());
                                 var color2 = PdfColor.SetColorFromHex(dxF.Gradient.Colors[1].Color.LookupColor());
-                                var color3 = PdfColor.SetColorFromHex(dxF.Gradient.Colors[2].Color.LookupColor());
+                                var color3 = dxF.Gradient.Colors.Count > 2 ? PdfColor.SetColorFromHex(dxF.Gradient.Colors[2].Color.LookupColor()) : color2;
                                 // Unset dxf gradient angles and edge stops default to 0.
                                 var degree = dxF.Gradient.Degree ?? 0;
                                 var top = dxF.Gradient.Top ?? 0;

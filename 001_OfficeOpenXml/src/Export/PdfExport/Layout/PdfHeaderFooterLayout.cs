@@ -179,8 +179,9 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
 			}
 
 			// 2. image HF cells
-			double imgBoxLeft = pageSettings.Margins.LeftPu;
-			double imgBoxWidth = pageSettings.PageSize.WidthPu - pageSettings.Margins.LeftPu - pageSettings.Margins.RightPu;
+			// Image slots share the text slots' box, so they follow the margin alignment too.
+			double imgBoxLeft = box;
+			double imgBoxWidth = boxWidth;
 			foreach (HeaderFooterSection section in new[] { HeaderFooterSection.Header, HeaderFooterSection.Footer })
 			{
 				foreach (HeaderFooterAlignment slot in new[]

@@ -108,8 +108,10 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
                             : leftX + neighbourCell.TotalTextLength;
 
                     // The nearest non-empty neighbour decides the outcome. If its text stops short
-                    // of the window, cells further left are never looked at.
-                    if (neighbourEndX <= windowOriginX) break;
+                    // of the window, or it wraps or fills and so never overflows, cells further
+                    // left are never looked at.
+                    if (neighbourEndX <= windowOriginX || neighbourAlignment == ExcelHorizontalAlignment.Fill
+                        || neighbourCell.ContentAligmnet?.WrapText == true) break;
 
                     // The visible part runs from the window origin to the first blocked cell.
                     double clipLeftX = FirstBlockedX(page, range, row,
@@ -171,9 +173,10 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
                             ? rightX + colWidth * 0.5 - neighbourCell.TotalTextLength * 0.5
                             : rightX;
 
-                    // Text that begins at or beyond the window's right edge draws nothing inside
-                    // the window.
-                    if (neighbourStartX >= windowRightX) break;
+                    // Text that begins at or beyond the window's right edge, or that wraps or
+                    // fills, draws nothing inside the window.
+                    if (neighbourStartX >= windowRightX || neighbourAlignment == ExcelHorizontalAlignment.Fill
+                        || neighbourCell.ContentAligmnet?.WrapText == true) break;
 
                     // The visible part runs from the last blocked cell to the window's right edge.
                     double clipRightX = FirstBlockedX(page, range, row,
@@ -313,7 +316,7 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
 
         /// <summary>
         /// Calculates the draw origin X and clip width for a cell.
-        /// If the cell overflows into empty neighbour columns, those columns are included
+        /// If the cell overflows into empty, unmerged neighbour columns, those columns are included
         /// so the text isn't clipped — matching Excel's overflow behaviour.
         /// </summary>
         internal static (double drawX, double clipWidth, bool clipLeft, bool clipRight) GetOverflowClip(
@@ -333,9 +336,9 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
                 for (int c = col + 1; c <= page.ToColumn; c++)
                 {
                     var neighbour = page.Map[row, c];
-                    // The first neighbour with text stops the overflow, even when later columns
-                    // are empty.
-                    if (!string.IsNullOrEmpty(neighbour.Text)) break;
+                    // The first merged neighbour or neighbour with text stops the overflow, even
+                    // when later columns are empty.
+                    if (neighbour.Merged || !string.IsNullOrEmpty(neighbour.Text)) break;
                     extra += neighbour.ColumnWidth;
                 }
                 return extra;
@@ -348,7 +351,7 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
                 for (int c = col - 1; c >= page.FromColumn; c--)
                 {
                     var neighbour = page.Map[row, c];
-                    if (!string.IsNullOrEmpty(neighbour.Text)) break;
+                    if (neighbour.Merged || !string.IsNullOrEmpty(neighbour.Text)) break;
                     extra += neighbour.ColumnWidth;
                 }
                 return extra;

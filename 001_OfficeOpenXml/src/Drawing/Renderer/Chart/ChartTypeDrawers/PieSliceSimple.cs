@@ -65,7 +65,12 @@ namespace OfficeOpenXml.Drawing.Renderer.Chart.ChartTypeDrawers
         private bool ExistWithinRange(double target, double min, double max)
         {
             // Both bounds are exclusive, so a slice that starts or ends exactly on 90, 180, 270 or
-            // 0 uses its start and end points instead of the full radius on that side.
+            // 0 uses its start and end points instead of the full radius on that side. A range
+            // whose max is below its min wraps past 360.
+            if (min > max)
+            {
+                return min < target || target < max;
+            }
             if (min < target && target < max)
             {
                 return true;
@@ -76,13 +81,16 @@ namespace OfficeOpenXml.Drawing.Renderer.Chart.ChartTypeDrawers
 
         private void CalculateWidthHeight(double prevSliceDegrees)
         {
-            // Only negative angles are shifted into range; a sum above 360 is left as is, e.g.
-            // start 300 plus 90 gives 390.
+            // Angles are shifted into range, e.g. start 300 plus 90 gives 30, so the slice wraps.
             var endDegrees = prevSliceDegrees + Degrees;
 
             if (endDegrees < 0)
             {
                 endDegrees = 360 + endDegrees;
+            }
+            else if (endDegrees > 360)
+            {
+                endDegrees -= 360;
             }
 
             var startdegress = prevSliceDegrees;
@@ -136,22 +144,12 @@ namespace OfficeOpenXml.Drawing.Renderer.Chart.ChartTypeDrawers
 
             double extremeTop;
 
-            // A start angle normalised from a negative value can end up larger than the end angle,
-            // e.g. start -30 becomes 330 with end 60; that wrap is treated like crossing 0.
+            // A normalised start angle can end up larger than the end angle, e.g. start -30
+            // becomes 330 with end 60; that wrap is treated like crossing 0.
             if (endDegrees < startdegress ||
                ExistWithinRange(0, startdegress, endDegrees))
             {
-                // When the wrapped slice ends past 270, the top extreme is kept at the centre's
-                // Left instead of reaching out by the radius.
-                if (endDegrees > 270)
-                {
-                    extremeTop = Circle.Left;
-                }
-                else
-                {
-                    extremeTop = Circle.Left + Circle.Radius;
-                }
-                
+                extremeTop = Circle.Left + Circle.Radius;
             }
             else
             {
