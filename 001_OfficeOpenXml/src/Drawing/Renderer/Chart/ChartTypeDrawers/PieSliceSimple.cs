@@ -39,25 +39,25 @@ namespace OfficeOpenXml.Drawing.Renderer.Chart.ChartTypeDrawers
 
             _slicePath.Style.BorderWidth = 5;
             
-            var startPointCommand = new EPPlusImageRenderer.PathCommand(EPPlusImageRenderer.RenderItems.PathCommandType.Start, [Circle.Left, Circle.Top]);
-            var moveToStart = new EPPlusImageRenderer.PathCommand(EPPlusImageRenderer.RenderItems.PathCommandType.LineTo, [StartPoint.Left, StartPoint.Top]);
+            var moveToCenter = new EPPlusImageRenderer.PathCommand(EPPlusImageRenderer.RenderItems.PathCommandType.Move, [Circle.Left, Circle.Top]);
+            var lineToStart = new EPPlusImageRenderer.PathCommand(EPPlusImageRenderer.RenderItems.PathCommandType.Line, [StartPoint.Left, StartPoint.Top]);
 
             // The arc flags follow the SVG convention: the large-arc flag is set only for sweeps
             // over 180, and the sweep flag is always 1.
             var largeArc = Degrees > 180 ? 1 : 0;
             // Rotation is 0 because both radii are equal.
-            var arcCommand = new EPPlusImageRenderer.PathCommand(EPPlusImageRenderer.RenderItems.PathCommandType.ArcTo, [Circle.Radius, Circle.Radius, 0, largeArc, 1, EndPoint.Left, EndPoint.Top]);
+            var arcCommand = new EPPlusImageRenderer.PathCommand(EPPlusImageRenderer.RenderItems.PathCommandType.Arc, [Circle.Radius, Circle.Radius, 0, largeArc, 1, EndPoint.Left, EndPoint.Top]);
 
             var lineToEnd = new EPPlusImageRenderer.PathCommand(EPPlusImageRenderer.RenderItems.PathCommandType.End, [EndPoint.Left, EndPoint.Top]);
 
-            _slicePath.Commands.Add(startPointCommand);
-            _slicePath.Commands.Add(moveToStart);
+            _slicePath.Commands.Add(moveToCenter);
+            _slicePath.Commands.Add(lineToStart);
             _slicePath.Commands.Add(arcCommand);
 
             GroupRenderItem debugGroup = new GroupRenderItem(pathParent);
             debugGroup.Style.FillColor = "darkRed";
 
-            AddDebugLines(startPointCommand, debugGroup);
+            AddDebugLines(moveToCenter, debugGroup);
 
             _slicePath.Commands.Add(lineToEnd);
         }
@@ -93,74 +93,74 @@ namespace OfficeOpenXml.Drawing.Renderer.Chart.ChartTypeDrawers
                 endDegrees -= 360;
             }
 
-            var startdegress = prevSliceDegrees;
+            var startDegrees = prevSliceDegrees;
 
-            if (startdegress < 0)
+            if (startDegrees < 0)
             {
-                startdegress = 360 + startdegress;
+                startDegrees = 360 + startDegrees;
             }
-
-            double extremeRight;
-
-            // If the slice sweeps across 90 degrees, the arc reaches the full radius on this side,
-            // so the box edge is the centre plus the radius rather than an edge point.
-            if (ExistWithinRange(90, startdegress, endDegrees))
-            {
-                extremeRight = Circle.Top + Circle.Radius;
-            }
-            else
-            {
-                extremeRight = Math.Max(StartPoint.Top, EndPoint.Top);
-            }
-
-            // Every slice includes the circle centre, so each extreme is widened to contain it.
-            extremeRight = Math.Max(extremeRight, Circle.Top);
 
             double extremeBottom;
 
-            if (ExistWithinRange(180, startdegress, endDegrees))
+            // If the slice sweeps across 90 degrees, the arc reaches the full radius on this side,
+            // so the box edge is the centre plus the radius rather than an edge point.
+            if (ExistWithinRange(90, startDegrees, endDegrees))
             {
-                extremeBottom = Circle.Left - Circle.Radius;
+                extremeBottom = Circle.Top + Circle.Radius;
             }
             else
             {
-                extremeBottom = Math.Min(StartPoint.Left, EndPoint.Left);
+                extremeBottom = Math.Max(StartPoint.Top, EndPoint.Top);
             }
 
-            extremeBottom = Math.Min(extremeBottom, Circle.Left);
+            // Every slice includes the circle centre, so each extreme is widened to contain it.
+            extremeBottom = Math.Max(extremeBottom, Circle.Top);
 
             double extremeLeft;
 
-            if (ExistWithinRange(270, startdegress, endDegrees))
+            if (ExistWithinRange(180, startDegrees, endDegrees))
             {
-                extremeLeft = Circle.Top - Circle.Radius;
+                extremeLeft = Circle.Left - Circle.Radius;
             }
             else
             {
-                extremeLeft = Math.Min(StartPoint.Top, EndPoint.Top);
+                extremeLeft = Math.Min(StartPoint.Left, EndPoint.Left);
             }
 
-            extremeLeft = Math.Min(extremeLeft, Circle.Top);
+            extremeLeft = Math.Min(extremeLeft, Circle.Left);
 
             double extremeTop;
 
-            // A normalised start angle can end up larger than the end angle, e.g. start -30
-            // becomes 330 with end 60; that wrap is treated like crossing 0.
-            if (endDegrees < startdegress ||
-               ExistWithinRange(0, startdegress, endDegrees))
+            if (ExistWithinRange(270, startDegrees, endDegrees))
             {
-                extremeTop = Circle.Left + Circle.Radius;
+                extremeTop = Circle.Top - Circle.Radius;
             }
             else
             {
-                extremeTop = Math.Max(StartPoint.Left, EndPoint.Left);
+                extremeTop = Math.Min(StartPoint.Top, EndPoint.Top);
             }
 
-            extremeTop = Math.Max(Circle.Left, extremeTop);
+            extremeTop = Math.Min(extremeTop, Circle.Top);
 
-            // Width and height come from the opposite extremes, e.g. bottom 40 and top 100 give a
+            double extremeRight;
+
+            // A normalised start angle can end up larger than the end angle, e.g. start -30
+            // becomes 330 with end 60; that wrap is treated like crossing 0.
+            if (endDegrees < startDegrees ||
+               ExistWithinRange(0, startDegrees, endDegrees))
+            {
+                extremeRight = Circle.Left + Circle.Radius;
+            }
+            else
+            {
+                extremeRight = Math.Max(StartPoint.Left, EndPoint.Left);
+            }
+
+            extremeRight = Math.Max(Circle.Left, extremeRight);
+
+            // Width and height come from the opposite extremes, e.g. left 40 and right 100 give a
             // width of 60.
-            ExtremePoints = new BoundingBox(extremeBottom, extremeLeft, extremeTop - extremeBottom, extremeRight - extremeLeft);
+            ExtremePoints = new BoundingBox(extremeLeft, extremeTop, extremeRight - extremeLeft, extremeBottom - extremeTop);
         }
 
         internal Coordinate GetStartPointPositionLocal()
@@ -187,12 +187,12 @@ namespace OfficeOpenXml.Drawing.Renderer.Chart.ChartTypeDrawers
             DebugItems = new List<RenderItem>();
 
             // Sized from LargestInscribedRectangle and placed on the parent of the bounds.
-            var LargestInscribedUnitRectangle = new RectRenderItem(bounds.Parent);
-            LargestInscribedUnitRectangle.Width = LargestInscribedRectangle.Width;
-            LargestInscribedUnitRectangle.Height = LargestInscribedRectangle.Height;
+            var largestInscribedUnitRectangle = new RectRenderItem(bounds.Parent);
+            largestInscribedUnitRectangle.Width = LargestInscribedRectangle.Width;
+            largestInscribedUnitRectangle.Height = LargestInscribedRectangle.Height;
 
-            LargestInscribedUnitRectangle.Style.FillColor = "blue";
-            LargestInscribedUnitRectangle.Style.FillOpacity = 0.2;
+            largestInscribedUnitRectangle.Style.FillColor = "blue";
+            largestInscribedUnitRectangle.Style.FillOpacity = 0.2;
 
             _debugBoundsPath = new PathRenderItem(bounds);
             _debugBoundsPath = new PathRenderItem(bounds);
@@ -200,15 +200,15 @@ namespace OfficeOpenXml.Drawing.Renderer.Chart.ChartTypeDrawers
             _debugBoundsPath.Style.FillColor = "transparent";
             _debugBoundsPath.Style.BorderWidth = 3;
 
-            var startPotintCommand = new EPPlusImageRenderer.PathCommand(EPPlusImageRenderer.RenderItems.PathCommandType.Start, [ExtremePoints.Left, ExtremePoints.Top]);
+            var topLeftCommand = new EPPlusImageRenderer.PathCommand(EPPlusImageRenderer.RenderItems.PathCommandType.Move, [ExtremePoints.Left, ExtremePoints.Top]);
 
-            _debugBoundsPath.Commands.Add(startPotintCommand);
+            _debugBoundsPath.Commands.Add(topLeftCommand);
 
-            var topRightCommand = new EPPlusImageRenderer.PathCommand(EPPlusImageRenderer.RenderItems.PathCommandType.LineTo, [ExtremePoints.Right, ExtremePoints.Top]);
+            var topRightCommand = new EPPlusImageRenderer.PathCommand(EPPlusImageRenderer.RenderItems.PathCommandType.Line, [ExtremePoints.Right, ExtremePoints.Top]);
 
-            var lowerRightCommand = new EPPlusImageRenderer.PathCommand(EPPlusImageRenderer.RenderItems.PathCommandType.LineTo, [ExtremePoints.Right, ExtremePoints.Bottom]);
+            var lowerRightCommand = new EPPlusImageRenderer.PathCommand(EPPlusImageRenderer.RenderItems.PathCommandType.Line, [ExtremePoints.Right, ExtremePoints.Bottom]);
 
-            var lowerLeftCommand = new EPPlusImageRenderer.PathCommand(EPPlusImageRenderer.RenderItems.PathCommandType.LineTo, [ExtremePoints.Left, ExtremePoints.Bottom]);
+            var lowerLeftCommand = new EPPlusImageRenderer.PathCommand(EPPlusImageRenderer.RenderItems.PathCommandType.Line, [ExtremePoints.Left, ExtremePoints.Bottom]);
 
             var lineToEnd = new EPPlusImageRenderer.PathCommand(EPPlusImageRenderer.RenderItems.PathCommandType.End, [ExtremePoints.Left, ExtremePoints.Top]);
 
@@ -241,7 +241,7 @@ namespace OfficeOpenXml.Drawing.Renderer.Chart.ChartTypeDrawers
             double height = 5;
             double width = 5;
 
-            var circleRender = new RectRenderItem(parent)
+            var debugPoint = new RectRenderItem(parent)
             {
                 Left = xOffset + point.X,
                 Top = yOffset + point.Y,
@@ -253,7 +253,7 @@ namespace OfficeOpenXml.Drawing.Renderer.Chart.ChartTypeDrawers
             }
             };
 
-            return circleRender;
+            return debugPoint;
         }
     }
 }
