@@ -54,8 +54,8 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
                 // with it. With only two stops the second colour also ends the gradient.
                 if (dxF.Gradient != null)
                 {
-                    var guideType = dxF.Gradient.GradientType ?? eDxfGradientFillType.Linear;
-                    switch (guideType)
+                    var gradientType = dxF.Gradient.GradientType ?? eDxfGradientFillType.Linear;
+                    switch (gradientType)
                     {
                         case eDxfGradientFillType.Linear:
                             {
@@ -79,7 +79,6 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
                 if (xF.PatternType == ExcelFillStyle.Solid)
                 {
                     var backGroundExcelColor = xF.BackgroundColor;
-                    _ = xF.PatternType;
                     // If a solid fill has no resolvable background colour and the cell has text,
                     // the fill is set to Color.Empty and the method returns. A blank cell with the
                     // same fill goes on to convert the empty colour string.
@@ -102,8 +101,8 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
                 }
                 else if (xF.HasGradient)
                 {
-                    var guideType = xF.Gradient.Type;
-                    switch (guideType)
+                    var gradientType = xF.Gradient.Type;
+                    switch (gradientType)
                     {
                         case ExcelFillGradientType.Linear:
                             {
@@ -117,7 +116,7 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
                                 var bottom = double.IsNaN(xF.Gradient.Bottom) ? 0 : xF.Gradient.Bottom;
                                 var left = double.IsNaN(xF.Gradient.Left) ? 0 : xF.Gradient.Left;
                                 var right = double.IsNaN(xF.Gradient.Right) ? 0 : xF.Gradient.Right;
-                                fill.SetGradient(dictionaries, guideType, color1, color2, color3, degree, top, bottom, left, right);
+                                fill.SetGradient(dictionaries, gradientType, color1, color2, color3, degree, top, bottom, left, right);
                                 break;
                             }
                     }
