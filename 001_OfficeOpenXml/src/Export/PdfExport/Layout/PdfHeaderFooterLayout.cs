@@ -22,14 +22,12 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
 		/// </summary>
 		internal static Pages GetHeaderFooter(PdfRange range, Pages pdfPages, PdfWorksheet pdfSheet)
 		{
-			Pages pdfPagesTemp = pdfPages;
 			for (int i = 0; i < pdfPages.Page.Length; i++)
 			{
 				Page pageTemp = pdfPages.Page[i];
 				pageTemp.HeaderFooters = pdfSheet.HeaderFooters;
 				pdfPages.Page[i] = pageTemp;
 			}
-			pdfPages = pdfPagesTemp;
 			return pdfPages;
 		}
 
@@ -47,7 +45,7 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
 			// 1. ordinary run HF cells
 			PdfHeaderFooter leftHeaderTemp = page.HeaderFooters.Get(ruleType, HeaderFooterSection.Header, HeaderFooterAlignment.Left);
 			bool align = page.HeaderFooters.AlignWithMargins;
-			var (box, boxWidth) = HeaderFooterBox(pageSettings, align);
+			var (boxLeft, boxWidth) = HeaderFooterBox(pageSettings, align);
 			// Text slots and image slots are exclusive: a slot with an image is skipped here and
 			// laid out in the image loop below.
 			if (leftHeaderTemp != null && !leftHeaderTemp.HasImage &&
@@ -56,7 +54,7 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
 				// Header text hangs from the header margin: its first line's baseline sits one
 				// ascent below that line, and the scale anchor stays on the margin line itself.
 				double leftHeaderAscent = leftHeaderTemp.Content.TextLines[0].LargestAscent;
-				double leftHeaderTextX = box;
+				double leftHeaderTextX = boxLeft;
 				double leftHeaderTextY = pageSettings.PageSize.HeightPu - pageSettings.Margins.HeaderPu - leftHeaderAscent;
 				var leftHeaderText = new PdfCellContentLayout(pageSettings, dictionaries, leftHeaderTemp,
 					leftHeaderTextX, leftHeaderTextY)
@@ -76,7 +74,7 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
 				ShapeHeaderFooterText(pageSettings, dictionaries, centerHeaderTemp, displayedPageNumber, totalPages))
 			{
 				double centerHeaderAscent = centerHeaderTemp.Content.TextLines[0].LargestAscent;
-				double centerHeaderTextX = box;
+				double centerHeaderTextX = boxLeft;
 				double centerHeaderTextY = pageSettings.PageSize.HeightPu - pageSettings.Margins.HeaderPu - centerHeaderAscent;
 				double centerHeaderWidth = boxWidth;
 				var centerHeaderText = new PdfCellContentLayout(pageSettings, dictionaries, centerHeaderTemp,
@@ -99,7 +97,7 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
 				double rightHeaderAscent = rightHeaderTemp.Content.TextLines[0].LargestAscent;
 				// Right cells are given the right edge of the box as X with no width, unlike the
 				// centre cell, which is given the full box width.
-				double rightHeaderTextX = box + boxWidth;
+				double rightHeaderTextX = boxLeft + boxWidth;
 				double rightHeaderTextY = pageSettings.PageSize.HeightPu - pageSettings.Margins.HeaderPu - rightHeaderAscent;
 				var rightHeaderText = new PdfCellContentLayout(pageSettings, dictionaries, rightHeaderTemp,
 					rightHeaderTextX, rightHeaderTextY)
@@ -122,7 +120,7 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
 				// baseline; the scale anchor stays on the margin line.
 				int lastLeftIndex = leftFooterTemp.Content.TextLines.Count - 1;
 				double leftFooterDescent = leftFooterTemp.Content.TextLines[lastLeftIndex].LargestDescent;
-				double leftFooterTextX = box;
+				double leftFooterTextX = boxLeft;
 				double leftFooterTextY = pageSettings.Margins.FooterPu + leftFooterDescent;
 				var leftFooterText = new PdfCellContentLayout(pageSettings, dictionaries, leftFooterTemp,
 					leftFooterTextX, leftFooterTextY)
@@ -143,7 +141,7 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
 			{
 				int lastCenterIndex = centerFooterTemp.Content.TextLines.Count - 1;
 				double centerFooterDescent = centerFooterTemp.Content.TextLines[lastCenterIndex].LargestDescent;
-				double centerFooterTextX = box;
+				double centerFooterTextX = boxLeft;
 				double centerFooterTextY = pageSettings.Margins.FooterPu + centerFooterDescent;
 				double centerFooterWidth = boxWidth;
 				var centerFooterText = new PdfCellContentLayout(pageSettings, dictionaries, centerFooterTemp,
@@ -165,7 +163,7 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
 			{
 				int lastRightIndex = rightFooterTemp.Content.TextLines.Count - 1;
 				double rightFooterDescent = rightFooterTemp.Content.TextLines[lastRightIndex].LargestDescent;
-				double rightFooterTextX = box + boxWidth;
+				double rightFooterTextX = boxLeft + boxWidth;
 				double rightFooterTextY = pageSettings.Margins.FooterPu + rightFooterDescent;
 				var rightFooterText = new PdfCellContentLayout(pageSettings, dictionaries, rightFooterTemp,
 					rightFooterTextX, rightFooterTextY)
@@ -180,8 +178,6 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
 
 			// 2. image HF cells
 			// Image slots share the text slots' box, so they follow the margin alignment too.
-			double imgBoxLeft = box;
-			double imgBoxWidth = boxWidth;
 			foreach (HeaderFooterSection section in new[] { HeaderFooterSection.Header, HeaderFooterSection.Footer })
 			{
 				foreach (HeaderFooterAlignment slot in new[]
@@ -220,7 +216,7 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
 					{
 						case HeaderFooterAlignment.Left:
 						{
-							runStartX = imgBoxLeft;
+							runStartX = boxLeft;
 							break;
 						}
 						case HeaderFooterAlignment.Right:
@@ -228,12 +224,12 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
 							// Right and centre slots are placed from the combined width of both
 							// runs and the image, so the whole group moves as one; a group wider
 							// than the box starts left of the margin.
-							runStartX = imgBoxLeft + imgBoxWidth - totalWidth;
+							runStartX = boxLeft + boxWidth - totalWidth;
 							break;
 						}
 						default:
 						{
-							runStartX = imgBoxLeft + (imgBoxWidth - totalWidth) / 2;
+							runStartX = boxLeft + (boxWidth - totalWidth) / 2;
 							break;
 						}
 					}
@@ -310,13 +306,13 @@ namespace OfficeOpenXml.Export.PdfExport.Layout
 		internal static Vector2 HeaderFooterPivot(HeaderFooterSection section, HeaderFooterAlignment align,
 			PdfPageSettings ps, bool alignWithMargins)
 		{
-			var (box, boxWidth) = HeaderFooterBox(ps, alignWithMargins);
-			double x = align == HeaderFooterAlignment.Right ? box + boxWidth : (align == HeaderFooterAlignment.Left ? box : box + boxWidth / 2);
+			var (boxLeft, boxWidth) = HeaderFooterBox(ps, alignWithMargins);
+			double x = align == HeaderFooterAlignment.Right ? boxLeft + boxWidth : (align == HeaderFooterAlignment.Left ? boxLeft : boxLeft + boxWidth / 2);
 			double y = section == HeaderFooterSection.Header ? ps.PageSize.HeightPu - ps.Margins.HeaderPu : ps.Margins.FooterPu;
 			return new Vector2(x, y);
 		}
 
-		internal static (double box, double boxWidth) HeaderFooterBox(PdfPageSettings ps, bool alignWithMargins)
+		internal static (double boxLeft, double boxWidth) HeaderFooterBox(PdfPageSettings ps, bool alignWithMargins)
 		{
 			if (alignWithMargins)
 			{
