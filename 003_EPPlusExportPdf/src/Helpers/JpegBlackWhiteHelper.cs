@@ -371,9 +371,9 @@ namespace EPPlus.Export.Pdf.Helpers
 
             // MCU columns and rows for an interleaved scan, rounded up. For example, width 100
             // with maxH 2 gives (100+15)/16 = 7 columns.
-            int required = (width + 8 * maxH - 1) / (8 * maxH);
-            int requiredH = (height + 8 * maxV - 1) / (8 * maxV);
-            long mcuTotal = (long)required * requiredH;
+            int mcusX = (width + 8 * maxH - 1) / (8 * maxH);
+            int mcusY = (height + 8 * maxV - 1) / (8 * maxV);
+            long mcuTotal = (long)mcusX * mcusY;
             long processed = 0;
 
             // Every block takes at least two coded bits (DC and first AC symbol),
@@ -409,14 +409,14 @@ namespace EPPlus.Export.Pdf.Helpers
                         // The DC category and its extra bits are always read, even for a dropped
                         // block, so the reader stays aligned with the input.
                         int t = Decode(br, dcT);
-                        int diffEnd = br.Bits(t);
+                        int diffBits = br.Bits(t);
                         if (keep)
                         {
                             // A symbol with no code in this table cannot be re-emitted, so the
                             // whole conversion is abandoned.
                             if (dcT.EncLen[t] == 0) return null;
                             bw.Write(dcT.EncCode[t], dcT.EncLen[t]);
-                            if (t > 0) bw.Write(diffEnd, t);
+                            if (t > 0) bw.Write(diffBits, t);
                         }
 
                         // AC (63)
