@@ -287,12 +287,12 @@ namespace EPPlus.DrawingRenderer.RenderItems.Textbox
                 marginGroupFill.SetRotationPointToCenterOfGroup(Double.NaN);
                 var pos = new Vector2(marginGroupFill.RotationPoint.Left, marginGroupFill.RotationPoint.Top);
 
-                var purple = new TranformPoint(marginGroupFill.RotationPoint.Left + marginGroupFill.Position.X, marginGroupFill.RotationPoint.Top + marginGroupFill.Position.Y);
+                var centerPivot = new TranformPoint(marginGroupFill.RotationPoint.Left + marginGroupFill.Position.X, marginGroupFill.RotationPoint.Top + marginGroupFill.Position.Y);
 
-                rotPointDot.Position = purple.Position;
+                rotPointDot.Position = centerPivot.Position;
 
-                purple.LocalRotation = _rotationGroup.LocalRotation;
-                marginGroupFill.Parent = purple;
+                centerPivot.LocalRotation = _rotationGroup.LocalRotation;
+                marginGroupFill.Parent = centerPivot;
                 // Offsetting by half the size puts the fill's centre on the temporary point. With
                 // width 80 and height 40, that is Left -40 and Top -20.
                 marginGroupFill.Left = -marginGroupFill.Width / 2;
@@ -306,7 +306,7 @@ namespace EPPlus.DrawingRenderer.RenderItems.Textbox
 
                 // Undo the temporary rotation and return the fill to the margin group, so it keeps
                 // its unrotated layout for later calls and for GetActualWidth and GetActualHeight.
-                purple.LocalRotation = 0;
+                centerPivot.LocalRotation = 0;
                 marginGroupFill.Parent = _marginGroup;
                 marginGroupFill.Left = -_marginGroup.Left;
                 marginGroupFill.Top = -_marginGroup.Top;
