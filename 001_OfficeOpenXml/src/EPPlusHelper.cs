@@ -207,7 +207,7 @@ namespace OfficeOpenXml
 
                         if (!string.IsNullOrEmpty(column.Numberformat))
                         {
-                            worksheet.Cells[rowNum, colNum].Style.Numberformat.Format = (string)column.Numberformat;
+                            worksheet.Cells[rowNum, colNum].Style.Numberformat.Format = column.Numberformat;
                         }
                     }
 

@@ -103,8 +103,7 @@ namespace OfficeOpenXml
             ExcelRange currentExcelRange = excelRange;
             foreach (var value in values)
             {
-                var range = sheet.GetCell(row, column).SetValue(value);
-                currentExcelRange = range;
+                currentExcelRange = sheet.GetCell(row, column).SetValue(value);
                 if (direction == InsertDirection.Across)
                     column++;
                 else

@@ -47,8 +47,8 @@ namespace EPPlus.Tests
             ws.Cells["C500000"].Value = "late";
 
             Assert.Equal(1, columns.Start.Row);
-            Assert.Equal(1048576, columns.End.Row);
-            Assert.True(ws.Cells[1048576, 4].Style.Font.Bold);
+            Assert.Equal(ExcelAddressBase.MaxRows, columns.End.Row);
+            Assert.True(ws.Cells[ExcelAddressBase.MaxRows, 4].Style.Font.Bold);
             Assert.True(ws.Cells["C500000"].Style.Font.Bold);
             Assert.False(ws.Cells[1, 5].Style.Font.Bold);
         }
